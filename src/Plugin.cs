@@ -29,6 +29,7 @@ namespace LorraFen
     /// applied is logged and skipped, leaving the patched mod as it is.
     /// </summary>
     [BepInPlugin("bug.dsp.uifix", "LorraFen", "1.1.11")]
+    [BepInProcess("DSPGAME.exe")]
     [BepInDependency("bug.dsp.modspatch", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("Appun.DSP.plugin.AllPlanetInfo", BepInDependency.DependencyFlags.SoftDependency)]
     [BepInDependency("dsp.galactic-scale.2", BepInDependency.DependencyFlags.SoftDependency)]

@@ -1,0 +1,3 @@
+/* placeholder, owned by helper F */
+using UnityEngine;
+public class UIAssemblerWindow : ManualBehaviour { public RectTransform windowTrans; }

@@ -1,0 +1,2 @@
+/* placeholder, owned by helper B */
+public class UIMechaWindow : ManualBehaviour { public void UpdateProps() { } }

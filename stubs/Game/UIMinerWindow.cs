@@ -1,0 +1,3 @@
+/* placeholder, owned by helper F */
+using UnityEngine;
+public class UIMinerWindow : ManualBehaviour { public RectTransform windowTrans; }

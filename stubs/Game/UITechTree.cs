@@ -1,0 +1,2 @@
+/* placeholder, owned by helper B */
+public class UITechTree : ManualBehaviour { public void RefreshDataValueText() { } }
