@@ -144,7 +144,7 @@ namespace LorraFen
                 names[1].GetComponent<Text>().text = Localization.Translate("No Interstellar Logistics Station");
                 return false;
             }
-            if (factory.transport.stationCursor > 0)
+            if (factory.transport.stationCursor > 1)
             {
                 // Starts at this page's recorded station. Only stellar stations are listed, and
                 // empty entries in the pool are skipped.

@@ -86,12 +86,13 @@ namespace LorraFen
         private static void ShowRequestedStarCount(UIGalaxySelect __instance, GalaxyData galaxy)
         {
             if (galaxy == null || galaxy.stars == null || galaxy.starCount <= 0) return;
-            // The listener is detached so that assigning the value below does not run
-            // OnStarCountSliderValueChange.
+            // The listener is detached while the value below is assigned, so that this does not
+            // run OnStarCountSliderValueChange, and then attached again.
             __instance.starCountSlider.onValueChanged.RemoveListener(__instance.OnStarCountSliderValueChange);
             // Unity clamps the slider to its range, while the text shows the galaxy's count
             // unchanged.
             __instance.starCountSlider.value = galaxy.starCount;
+            __instance.starCountSlider.onValueChanged.AddListener(__instance.OnStarCountSliderValueChange);
             __instance.starCountText.text = galaxy.starCount.ToString();
         }
 

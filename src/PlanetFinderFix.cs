@@ -19,7 +19,7 @@ namespace LorraFen
 {
     public static class PlanetFinderFix
     {
-        public const string Guid = "com.someone.dsp.PlanetFinder";
+        public const string Guid = "com.hetima.dsp.PlanetFinder";
         /// <summary>
         /// IDs below this are vein types and IDs at or above it are items; the plan's groups are
         /// split on this value.
