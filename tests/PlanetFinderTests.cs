@@ -13,12 +13,11 @@ namespace LorraFen.Tests;
 [Collection("game")]
 public class PlanetFinderTests
 {
-    /// <summary>Loads a game with vein types 1 to veins and a planet holding gas, as the game would.</summary>
-    private static void Load(UIPlanetFinderWindow window, int veins, int gas)
+    /// <summary>Loads a game with vein types 1 to veins and a planet holding gas.</summary>
+    private static void Load(int veins, int gas)
     {
         LDB.veins = new([.. Enumerable.Range(1, veins).Select(i => new VeinProto { ID = i, name = "vein" + i, MiningItem = 1200 + i })]);
-        GameMain.galaxy = new GalaxyData { stars = [new StarData { planets = [new PlanetData { waterItemId = 1000, gasItems = [gas] }] }] };
-        window.BeginGame();
+        GameMain.Begin(new GalaxyData { stars = [new StarData { planets = [new PlanetData { waterItemId = 1000, gasItems = [gas] }] }] });
     }
 
     [Fact]
@@ -35,7 +34,7 @@ public class PlanetFinderTests
                 new ThemeProto { ID = 2, WaterItemId = 1116, GasItems = [1011] });
             window._Open();
             UIItemSelection selection = window.itemSelection;
-            Load(window, 14, 1130);
+            Load(14, 1130);
 
             // Veins, then the default liquids, then the default gases and the odd gas last.
             int[] plan = [.. Enumerable.Range(1, 14), 0, 1000, 1116, 0, 1120, 1121, 1011, 1130];
@@ -51,13 +50,13 @@ public class PlanetFinderTests
             // The player picks the odd gas; the same game again keeps the buttons and the pick.
             var buttons = selection.buttons;
             buttons[^1].button.onClick.Invoke();
-            Load(window, 14, 1130);
+            Load(14, 1130);
             Assert.Same(buttons, selection.buttons);
             Assert.Equal([1130], selection.items);
             Assert.Equal(1130, window.targetItemId);
 
             // Two veins and no odd gas fit one row: new buttons, no pick, window and list back up.
-            Load(window, 2, 1120);
+            Load(2, 1120);
             Assert.True(buttons[0] == null);
             Assert.Equal(["vein1", "vein2", "item1000", "item1116", "item1120", "item1121", "item1011"], selection.buttonNames);
             Assert.Empty(selection.items);
@@ -68,8 +67,8 @@ public class PlanetFinderTests
         }
         finally
         {
-            (LDB.veins, LDB.themes, LDB.items, GameMain.galaxy) = (veins, themes, items, galaxy);
-            window.BeginGame();
+            (LDB.veins, LDB.themes, LDB.items) = (veins, themes, items);
+            GameMain.Begin(galaxy);
             window._Close();
         }
     }

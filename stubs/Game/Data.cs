@@ -77,6 +77,9 @@ public static class GameMain
     public static GameHistoryData history = new();
     public static GalaxyData galaxy;
     public static bool sandboxToolsEnabled;
+
+    /// <summary>Starts playing a loaded galaxy; mods hook it to follow the new game.</summary>
+    public static void Begin(GalaxyData loaded) => galaxy = loaded;
 }
 
 /// <summary>The player: the inventory and the mecha.</summary>

@@ -17,8 +17,7 @@ public class MechaForge
     public List<ForgeTask> tasks = new();
 
     /// <summary>The batches of the recipe that the inventory and the extra items can make, at
-    /// most max; each input with fewer than max batches' worth goes into bottleneckItems. With
-    /// includeTaskQueue, what the queued tasks will use is taken off first.</summary>
+    /// most max; each input with fewer than max batches' worth goes into bottleneckItems.</summary>
     public int PredictTaskCount(int recipeId, int max, bool includeTaskQueue = false)
     {
         bottleneckItems.Clear();
@@ -29,14 +28,7 @@ public class MechaForge
         {
             int item = recipe.Items[i];
             long have = GameMain.mainPlayer.package.GetItemCount(item) + extraItems.GetCount(item);
-            if (includeTaskQueue)
-                foreach (ForgeTask task in tasks)
-                {
-                    RecipeProto queued = LDB.recipes.Select(task.recipeId);
-                    int k = Array.IndexOf(queued.Items, item);
-                    if (k >= 0) have -= (long)queued.ItemCounts[k] * task.count;
-                }
-            long batches = Math.Max(have, 0) / recipe.ItemCounts[i];
+            long batches = have / recipe.ItemCounts[i];
             if (batches < max) bottleneckItems.Add(item);
             most = Math.Min(most, batches);
         }

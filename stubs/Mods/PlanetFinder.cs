@@ -21,20 +21,27 @@ public class PLFN : BaseUnityPlugin
     /// <summary>The window's width in UI units.</summary>
     public const float WINDOW_WIDTH = 300;
 
+    private static UIPlanetFinderWindow window;
+
     private void Awake()
     {
         // The window is made with the game UI, which does not exist yet while plug-ins load.
-        new Harmony(GUID).Patch(AccessTools.Method(typeof(UIGame), "_OnCreate"),
+        var harmony = new Harmony(GUID);
+        harmony.Patch(AccessTools.Method(typeof(UIGame), "_OnCreate"),
             postfix: new HarmonyMethod(typeof(PLFN), nameof(CreateWindow)));
+        harmony.Patch(AccessTools.Method(typeof(GameMain), nameof(GameMain.Begin)),
+            postfix: new HarmonyMethod(typeof(PLFN), nameof(BeginGame)));
     }
 
     private static void CreateWindow(UIGame __instance)
     {
-        var window = ManualBehaviour.Child(__instance.transform, "Planet Finder Window", 0, 0)
+        window = ManualBehaviour.Child(__instance.transform, "Planet Finder Window", 0, 0)
             .gameObject.AddComponent<UIPlanetFinderWindow>();
         window._Create();
         window.gameObject.SetActive(false);
     }
+
+    private static void BeginGame() => window.BeginGame();
 }
 
 /// <summary>The planet finder window: the filter buttons above the planet list.</summary>
