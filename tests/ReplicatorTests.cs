@@ -17,7 +17,7 @@ public class ReplicatorTests
     /// recipe making 8 a batch; the replicator is opened on it and a frame runs.</summary>
     private static UIReplicatorWindow Show(int recipeId, int a, int b)
     {
-        var recipe = new RecipeProto { ID = recipeId, Items = [9001, 9002], ItemCounts = [2, 3], Results = [9003], ResultCounts = [8] };
+        var recipe = new RecipeProto { ID = recipeId, Items = [9001, 9002], ItemCounts = [2, 3], ResultCounts = [8] };
         LDB.recipes = new ProtoSet<RecipeProto>(recipe);
         LDB.items = new ProtoSet<ItemProto>(new ItemProto { ID = 9001 }, new ItemProto { ID = 9002 }, new ItemProto { ID = 9003 });
         GameMain.mainPlayer = new Player();

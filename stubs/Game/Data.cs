@@ -43,7 +43,6 @@ public class RecipeProto : Proto
 {
     public int[] Items = [];
     public int[] ItemCounts = [];
-    public int[] Results = [];
     public int[] ResultCounts = [];
     /// <summary>True when the replicator can make it.</summary>
     public bool Handcraft = true;
@@ -119,20 +118,17 @@ public class GameHistoryData
 
 public class GalaxyData
 {
-    public int seed;
     public int starCount;
     public StarData[] stars = [];
 }
 
 public class StarData
 {
-    public string name;
     public PlanetData[] planets = [];
 }
 
 public class PlanetData
 {
-    public string displayName;
     public int waterItemId;
     public int[] gasItems = [];
     /// <summary>True once the planet's details are known to the player.</summary>

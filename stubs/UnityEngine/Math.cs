@@ -59,7 +59,6 @@ public struct Rect
     public float xMax => x + width;
     public float yMax => y + height;
     public Vector2 center => new(x + width / 2, y + height / 2);
-    public Vector2 min => new(x, y);
     public Vector2 size => new(width, height);
     public override string ToString() => $"(x:{x:0.##}, y:{y:0.##}, width:{width:0.##}, height:{height:0.##})";
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1;
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
 
         /// <summary>The outermost canvas above this one, or this one.</summary>
         public Canvas rootCanvas
@@ -155,10 +154,8 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get; set; } = new();
     }
 
-    public class Toggle : Selectable
-    {
-        public bool isOn { get; set; }
-    }
+    /// <summary>An on/off switch.</summary>
+    public class Toggle : Selectable { }
 
     /// <summary>A slider: its value is clamped to its range, rounded when whole numbers only,
     /// and every change is reported to onValueChanged.</summary>
