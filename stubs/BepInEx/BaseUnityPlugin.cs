@@ -17,7 +17,7 @@ public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
     {
         BepInPlugin metadata = GetType().GetCustomAttribute<BepInPlugin>();
         Logger = new ManualLogSource(metadata.Name);
-        Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false);
+        Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"));
     }
 
     /// <summary>Log source named after the plug-in.</summary>

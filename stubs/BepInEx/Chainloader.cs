@@ -20,8 +20,6 @@ public class PluginInfo
     /// <summary>The plug-in's BepInPlugin attribute.</summary>
     public BepInPlugin Metadata { get; }
 
-    /// <summary>The plug-in's component; null while its Awake is still running.</summary>
-    public BaseUnityPlugin Instance { get; internal set; }
 }
 
 /// <summary>Loads plug-ins and keeps the table of those loaded.</summary>
@@ -32,8 +30,8 @@ public static class Chainloader
     /// <summary>The loaded plug-ins by GUID.</summary>
     public static Dictionary<string, PluginInfo> PluginInfos { get; } = new();
 
-    /// <summary>File name of the running game's executable, checked against BepInProcess attributes.</summary>
-    public static string ProcessName { get; set; } = "DSPGAME.exe";
+    /// <summary>File name of the game's executable, checked against BepInProcess attributes.</summary>
+    public const string ProcessName = "DSPGAME.exe";
 
     /// <summary>Loads the plug-ins found in assemblies, as if every one but those in notInstalled were in the plugins folder.</summary>
     public static void Start(IEnumerable<Assembly> assemblies, params string[] notInstalled)
@@ -77,9 +75,8 @@ public static class Chainloader
 
             Log.LogInfo($"Loading [{metadata.Name} {metadata.Version}]");
             // Recorded before the component is created, so the plug-in's own Awake already finds itself loaded.
-            var info = new PluginInfo(metadata);
-            PluginInfos[metadata.GUID] = info;
-            info.Instance = (BaseUnityPlugin)manager.AddComponent(type);
+            PluginInfos[metadata.GUID] = new PluginInfo(metadata);
+            manager.AddComponent(type);
         }
     }
 

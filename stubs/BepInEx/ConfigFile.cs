@@ -23,14 +23,12 @@ public class ConfigFile
 
     private readonly List<IConfigEntry> entries = new();
 
-    /// <summary>Opens the settings file at path, reading it if it exists; saveOnInit writes it at once.</summary>
-    public ConfigFile(string path, bool saveOnInit)
+    /// <summary>Opens the settings file at path, reading it if it exists; it is written at the first Bind.</summary>
+    public ConfigFile(string path)
     {
         this.path = path;
         if (File.Exists(path))
             Read();
-        if (saveOnInit)
-            Save();
     }
 
     /// <summary>Binds a setting described by a plain text; returns the value saved in the file, else the default.</summary>
@@ -42,11 +40,6 @@ public class ConfigFile
     /// <summary>Binds a setting with a description and optional acceptable values; returns the value saved in the file, else the default.</summary>
     public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description)
     {
-        // Binding the same setting twice gives the same entry, so both callers share one value.
-        IConfigEntry bound = entries.Find(e => e.Section == section && e.Key == key);
-        if (bound != null)
-            return (ConfigEntry<T>)bound;
-
         var entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
         int index = saved.FindIndex(s => s.Section == section && s.Key == key);
         if (index >= 0)

@@ -20,9 +20,11 @@ public class ManualBehaviour : MonoBehaviour
         _OnCreate();
     }
 
+    /// <summary>Shows the window in front of the others (the last sibling is drawn in front).</summary>
     public void _Open()
     {
         gameObject.SetActive(true);
+        transform.SetAsLastSibling();
         _OnOpen();
     }
 

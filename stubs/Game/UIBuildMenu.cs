@@ -21,7 +21,6 @@ public class UIBuildMenu : ManualBehaviour
         {
             RectTransform slot = Child(childGroup.transform, "button-" + i, 46, 46, i * 52 - 234, 0, typeof(Button), typeof(UIButton));
             childButtons[i] = slot.GetComponent<UIButton>();
-            childButtons[i].button = slot.GetComponent<Button>();
             // Wider than the slot and below it, so the count reaches past the slot's own rect.
             Child(slot, "count", 60, 18, 0, -30, typeof(Text));
         }

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the game's player inventory window (not the game itself): its window rect at the game's
- * size, built at creation, and brought to the front when it opens.
+ * size, built at creation.
  */
 using UnityEngine;
 
@@ -16,6 +16,6 @@ public class UIInventoryWindow : ManualBehaviour
         windowTrans.sizeDelta = new Vector2(720, 440);
     }
 
-    // An opened window is drawn over the others: the last sibling is drawn in front.
-    protected override void _OnOpen() => windowTrans.SetAsLastSibling();
+    // Declared here so that a patch on it hits this window alone.
+    protected override void _OnOpen() { }
 }

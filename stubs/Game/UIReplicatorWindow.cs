@@ -65,7 +65,6 @@ public class UIReplicatorWindow : ManualBehaviour
     {
         RectTransform rect = Child(treeDown, "input-" + i, 40, 40, i * 50 - 150, 0, typeof(Image), typeof(Button), typeof(UIButton));
         var input = rect.GetComponent<UIButton>();
-        input.button = rect.GetComponent<Button>();
         input.transitions =
         [
             new() { target = rect.GetComponent<Image>() },

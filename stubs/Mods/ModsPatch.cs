@@ -21,7 +21,7 @@ namespace ModsPatch.BigInventory
         /// <summary>On while ModsPatch keeps the inventory within the screen.</summary>
         public static bool Active = true;
         /// <summary>A slot's size with its spacing, in UI units.</summary>
-        public const float SlotSize = 50;
+        private const float SlotSize = 50;
         // Room taken by the window's frame and the UI around the grid, in UI units.
         private const float Margin = 200;
 

@@ -44,10 +44,8 @@ public class Object
             component.gameObject.components.Remove(component);
             component.destroyed = true;
         }
-        else if (obj is not null) obj.destroyed = true;
     }
 
-    public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, true);
     public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
     /// <summary>Clones the original's whole game object; references inside the copy point at
@@ -148,7 +146,6 @@ public sealed class GameObject : Object
     public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
     public T GetComponentInParent<T>(bool includeInactive = false) => transform.GetComponentInParent<T>(includeInactive);
-    public T[] GetComponentsInParent<T>(bool includeInactive = false) => transform.GetComponentsInParent<T>(includeInactive);
 
     internal void MarkDestroyed()
     {

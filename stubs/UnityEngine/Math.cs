@@ -8,7 +8,7 @@ using System;
 namespace UnityEngine;
 
 /// <summary>A 2D vector, as in Unity.</summary>
-public struct Vector2 : IEquatable<Vector2>
+public struct Vector2
 {
     public float x, y;
     public Vector2(float x, float y) { this.x = x; this.y = y; }
@@ -22,14 +22,13 @@ public struct Vector2 : IEquatable<Vector2>
     public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
     public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
     public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
-    public bool Equals(Vector2 other) => this == other;
     public override bool Equals(object obj) => obj is Vector2 v && this == v;
     public override int GetHashCode() => HashCode.Combine(x, y);
     public override string ToString() => $"({x:0.##}, {y:0.##})";
 }
 
 /// <summary>A 3D vector, as in Unity.</summary>
-public struct Vector3 : IEquatable<Vector3>
+public struct Vector3
 {
     public float x, y, z;
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
@@ -42,7 +41,6 @@ public struct Vector3 : IEquatable<Vector3>
     public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
     public static bool operator ==(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
     public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-    public bool Equals(Vector3 other) => this == other;
     public override bool Equals(object obj) => obj is Vector3 v && this == v;
     public override int GetHashCode() => HashCode.Combine(x, y, z);
     public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
