@@ -1,6 +1,8 @@
 // Stand-in for BepInEx's configuration API: one bound setting, whose value is kept within its
 // acceptable values and saved to its file whenever it is set.
+using System;
 using System.Text;
+using BepInEx.Logging;
 
 namespace BepInEx.Configuration;
 
@@ -51,7 +53,16 @@ public class ConfigEntry<T> : IConfigEntry
     internal void Load(string text)
     {
         // A hand-edited file can hold a value out of range, so it is clamped like a set value.
-        value = Clamp((T)ConfigFile.FromText(text, typeof(T)));
+        try
+        {
+            value = Clamp((T)ConfigFile.FromText(text, typeof(T)));
+        }
+        catch (Exception e) when (e is FormatException or OverflowException)
+        {
+            // As BepInEx does, a value that is not of the setting's type is ignored with a warning,
+            // and the default stays in force and is written back.
+            ConfigFile.Log.LogWarning($"Config value of setting \"{Section}.{Key}\" could not be read and is ignored: \"{text}\" ({e.Message})");
+        }
     }
 
     void IConfigEntry.WriteTo(StringBuilder text)
