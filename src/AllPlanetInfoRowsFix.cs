@@ -201,16 +201,22 @@ namespace LorraFen
                         }
                         Row(rows, true);
                         rows++;
-                        // The page is full. If slots remain in this station, the next page resumes
-                        // here at slot j + 1; otherwise it starts at the next station, slot 0. The
-                        // next button shows only when that station index is still below
+                        // The page is full. If items remain in this station, the next page resumes
+                        // here at slot j + 1; otherwise it starts at the next stellar station, slot
+                        // 0. The next button shows only when that station index is still below
                         // stationCursor.
                         if (rows == lines)
                         {
-                            bool continues = j + 1 < station.storage.Length;
-                            AllPlanetInfoRowsFix.lastStationNo.SetValue(null, continues ? i : i + 1);
+                            // Only a later slot holding an item continues this station.
+                            bool continues = Array.FindIndex(station.storage, j + 1, s => s.itemId != 0) >= 0;
+                            int from = continues ? i : i + 1;
+                            // Empty and planetary entries are passed over, so that none after the
+                            // last stellar station offers an empty next page.
+                            while (!continues && from < factory.transport.stationCursor
+                                && (factory.transport.stationPool[from] == null || !factory.transport.stationPool[from].isStellar)) from++;
+                            AllPlanetInfoRowsFix.lastStationNo.SetValue(null, from);
                             lastSlotNo = continues ? j + 1 : 0;
-                            nextButton.SetActive((continues ? i : i + 1) < factory.transport.stationCursor);
+                            nextButton.SetActive(from < factory.transport.stationCursor);
                             break;
                         }
                     }
