@@ -6,12 +6,7 @@
  */
 using System;
 using System.Reflection;
-using System.Reflection.Emit;
-using BepInEx;
-using BepInEx.Logging;
 using HarmonyLib;
-using UnityEngine;
-using UnityEngine.UI;
 
 namespace LorraFen;
 

@@ -9,9 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
-using BepInEx.Logging;
 using HarmonyLib;
-using UnityEngine.UI;
 
 namespace LorraFen;
 

@@ -6,7 +6,6 @@
  * edited. Commit runs when editing ends: it parses the typed number, scales and clamps it into the
  * slider, then restores the label text.
  */
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using HarmonyLib;

@@ -3,7 +3,6 @@
  * shrunk with TechTitleFix.Size to its rect's width.
  */
 using System.Collections.Generic;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,9 +6,7 @@
  * every page update, places them from their current heights, with Layout holding only the
  * arithmetic.
  */
-using System;
 using System.Collections.Generic;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 
