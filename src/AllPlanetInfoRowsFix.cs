@@ -41,7 +41,7 @@ namespace LorraFen
 
         public static string Apply(Harmony harmony)
         {
-            if (!Plugin.Loaded("Appun.DSP.plugin.AllPlanetInfo"))
+            if (!Plugin.Loaded(AllPlanetInfoFix.Guid))
                 return "not loaded, nothing to do";
             var info = AccessTools.TypeByName("DSPAllPlanetInfo.InfoCreater").ThrowIfMissing("DSPAllPlanetInfo.InfoCreater");
             // Skips when the target already has its own startSlotNo and so handles split stations

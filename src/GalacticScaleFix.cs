@@ -27,12 +27,12 @@ namespace LorraFen
         private static FieldInfo inGalaxySelect;
         private static MethodInfo showStarCount;
 
-        public static string Apply(HarmonyLib.Harmony harmony)
+        public static string Apply(Harmony harmony)
         {
             if (!Plugin.Loaded(Guid)) return "not loaded, nothing to do";
 
             Type patch = Plugin.FindType("GalacticScale.PatchOnUIPlanetDetail");
-            MethodInfo setResCount = patch == null ? null : HarmonyLib.AccessTools.Method(patch, "SetResCount");
+            MethodInfo setResCount = patch == null ? null : AccessTools.Method(patch, "SetResCount");
             // The add-on is taken to handle layout itself when its SetResCount asks Harmony for
             // ___resourcesTabHeight; if the patch type or method is absent, ownLayout is false and
             // the postfix below is used.
@@ -42,9 +42,9 @@ namespace LorraFen
 
             // Priority.Last runs this postfix after other SetResCount postfixes, so the sizes it
             // writes are the ones that remain.
-            if (!ownLayout) harmony.Patch(HarmonyLib.AccessTools.Method(typeof(UIPlanetDetail), "SetResCount"),
-                postfix: new HarmonyLib.HarmonyMethod(typeof(GalacticScaleFix), "SetResCount") { priority = Priority.Last });
-            harmony.Patch(HarmonyLib.AccessTools.Method(typeof(UIGalaxySelect), "UpdateUIDisplay"), postfix: new HarmonyLib.HarmonyMethod(typeof(GalacticScaleFix), "ShowRequestedStarCount") { priority = Priority.First });
+            if (!ownLayout) harmony.Patch(AccessTools.Method(typeof(UIPlanetDetail), "SetResCount"),
+                postfix: new HarmonyMethod(typeof(GalacticScaleFix), "SetResCount") { priority = Priority.Last });
+            harmony.Patch(AccessTools.Method(typeof(UIGalaxySelect), "UpdateUIDisplay"), postfix: new HarmonyMethod(typeof(GalacticScaleFix), "ShowRequestedStarCount") { priority = Priority.First });
 
             // When the add-on has CancelPendingScans, the galaxy-view transpiler is not installed
             // and the status leaves it out.
@@ -55,7 +55,7 @@ namespace LorraFen
             showStarCount = AccessTools.Method(display, "ShowStarCount").ThrowIfMissing("SystemDisplay.ShowStarCount");
             Type control = AccessTools.TypeByName("GalacticScale.PatchOnUIGalaxySelect").ThrowIfMissing("GalacticScale.PatchOnUIGalaxySelect");
             harmony.Patch(AccessTools.Method(control, "SetStarmapGalaxy").ThrowIfMissing("PatchOnUIGalaxySelect.SetStarmapGalaxy"),
-                transpiler: new HarmonyLib.HarmonyMethod(typeof(GalacticScaleFix), "AfterGalaxySet"));
+                transpiler: new HarmonyMethod(typeof(GalacticScaleFix), "AfterGalaxySet"));
 
             return status + "; a new galaxy preview shows the galaxy view";
         }
@@ -70,7 +70,7 @@ namespace LorraFen
             if (i < 0 || code.FindIndex(i + 1, c => store(c)) >= 0) throw new InvalidOperationException("galaxy store in SetStarmapGalaxy not found once");
             // The setter returns nothing, and ShowGalaxyView takes and returns nothing, so the
             // inserted call leaves the evaluation stack as it was.
-            code.Insert(i + 1, new CodeInstruction(OpCodes.Call, HarmonyLib.AccessTools.Method(typeof(GalacticScaleFix), "ShowGalaxyView")));
+            code.Insert(i + 1, new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(GalacticScaleFix), "ShowGalaxyView")));
             return code;
         }
 

@@ -35,12 +35,12 @@ namespace LorraFen
 
         private static readonly List<Box> boxes = new List<Box>();
 
-        public static string Apply(HarmonyLib.Harmony harmony)
+        public static string Apply(Harmony harmony)
         {
-            harmony.Patch(HarmonyLib.AccessTools.Method(typeof(UIGalaxySelect), "_OnOpen"),
-                postfix: new HarmonyLib.HarmonyMethod(typeof(NewGameInputFix), "Opened") { priority = Priority.Last });
-            harmony.Patch(HarmonyLib.AccessTools.Method(typeof(UIGalaxySelect), "_OnUpdate"),
-                postfix: new HarmonyLib.HarmonyMethod(typeof(NewGameInputFix), "Update"));
+            harmony.Patch(AccessTools.Method(typeof(UIGalaxySelect), "_OnOpen"),
+                postfix: new HarmonyMethod(typeof(NewGameInputFix), "Opened") { priority = Priority.Last });
+            harmony.Patch(AccessTools.Method(typeof(UIGalaxySelect), "_OnUpdate"),
+                postfix: new HarmonyMethod(typeof(NewGameInputFix), "Update"));
             return "new game slider values can be typed";
         }
 

@@ -62,7 +62,7 @@ namespace LorraFen
             return AccessTools.Method(type, name).ThrowIfMissing(type.Name + "." + name);
         }
 
-        public static string Apply(HarmonyLib.Harmony harmony)
+        public static string Apply(Harmony harmony)
         {
             if (!Plugin.Loaded(Guid)) return "not loaded, nothing to do";
             // When the add-on already has a ResourceList type, nothing is patched.
@@ -91,10 +91,10 @@ namespace LorraFen
 
             // Init is patched with a prefix that returns false, so the add-on's own Init never
             // runs.
-            harmony.Patch(M(selection, "Init"), prefix: new HarmonyLib.HarmonyMethod(typeof(PlanetFinderFix), "Init"));
-            harmony.Patch(M(window, "BeginGame"), prefix: new HarmonyLib.HarmonyMethod(typeof(PlanetFinderFix), "BeginGame"));
-            harmony.Patch(windowSize, postfix: new HarmonyLib.HarmonyMethod(typeof(PlanetFinderFix), "WindowSize"));
-            harmony.Patch(M(window, "_OnCreate"), postfix: new HarmonyLib.HarmonyMethod(typeof(PlanetFinderFix), "PlaceListBg"));
+            harmony.Patch(M(selection, "Init"), prefix: new HarmonyMethod(typeof(PlanetFinderFix), "Init"));
+            harmony.Patch(M(window, "BeginGame"), prefix: new HarmonyMethod(typeof(PlanetFinderFix), "BeginGame"));
+            harmony.Patch(windowSize, postfix: new HarmonyMethod(typeof(PlanetFinderFix), "WindowSize"));
+            harmony.Patch(M(window, "_OnCreate"), postfix: new HarmonyMethod(typeof(PlanetFinderFix), "PlaceListBg"));
             return "resource filter buttons follow the loaded game and wrap";
         }
 
@@ -300,7 +300,7 @@ namespace LorraFen
             // The list background's first margin is 70 plus the extra row height, so the
             // background moves down with a taller button area; a missing content or list-bg object
             // is skipped.
-            if (bg != null) margin.Invoke(null, new object[] { bg, (float)(70 + ExtraHeight()), (float)0, (float)20, (float)16, null });
+            if (bg != null) margin.Invoke(null, new object[] { bg, 70 + ExtraHeight(), 0f, 20f, 16f, null });
         }
     }
 }

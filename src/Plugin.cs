@@ -416,7 +416,7 @@ namespace LorraFen
         /// several rows is queried once.
         /// </summary>
         private static readonly Dictionary<int, int> chained = new Dictionary<int, int>();
-        private static int stockFrame = unchecked((int)0x80000000);
+        private static int stockFrame = int.MinValue;
 
         /// <summary>
         /// Shows under each input of the recipe tree how much of it the player
@@ -534,7 +534,7 @@ namespace LorraFen
         }
 
         private static int cachedRecipe;
-        private static int cachedFrame = unchecked((int)0x80000000);
+        private static int cachedFrame = int.MinValue;
         private static string cached;
 
         /// <summary>
@@ -712,7 +712,7 @@ namespace LorraFen
         private static FieldInfo[] heads, ends;
         private static MethodInfo addEnd, addHead;
         private static int cachedRecipe;
-        private static int cachedFrame = unchecked((int)0x80000000);
+        private static int cachedFrame = int.MinValue;
         private static int cached;
 
         /// <summary>
@@ -785,8 +785,7 @@ namespace LorraFen
         {
             // The mod's fields are static, hence GetValue(null); a field that is not a GameObject
             // with a Button is left alone.
-            if (field.GetValue(null) is GameObject g && g.GetComponent<UnityEngine.UI.Button>() is UnityEngine.UI.Button
-                button)
+            if (field.GetValue(null) is GameObject g && g.GetComponent<Button>() is Button button)
                 button.interactable = on;
         }
 

@@ -48,7 +48,7 @@ internal static class StarmapFilterFix
             toggler = (Component)AccessTools.Field(AccessTools.TypeByName("UXAssist.Functions.UI.StarmapFilterUI"), "StarmapFilterToggler").GetValue(null);
             if (toggler == null) return;
             checkedProperty = AccessTools.Property(toggler.GetType(), "Checked").ThrowIfMissing("MyCheckButton.Checked");
-            System.Reflection.EventInfo changed = toggler.GetType().GetEvent("OnChecked").ThrowIfMissing("MyCheckButton.OnChecked");
+            EventInfo changed = toggler.GetType().GetEvent("OnChecked").ThrowIfMissing("MyCheckButton.OnChecked");
             GameObject backing = new("bug-uifix-filter-bg", typeof(RectTransform));
             RectTransform panel = (RectTransform)backing.transform;
             panel.SetParent(toggler.transform.parent, false);
