@@ -123,23 +123,22 @@ namespace LorraFen
             // The row limit is at least 2 and at most one less than the shorter of the row and
             // separator arrays, so every index used below stays inside them. It is written back so
             // the target sees the same value.
-            int lines = Math.Max(2, Math.Min((int)lineMax.GetValue(null),
-                Math.Min(names.Length - 1, AllPlanetInfoRowsFix.lines.Length - 1)));
-            lineMax.SetValue(null, lines);
+            int limit = Math.Max(2, Math.Min((int)lineMax.GetValue(null),
+                Math.Min(names.Length - 1, lines.Length - 1)));
+            lineMax.SetValue(null, limit);
             // The page is clamped to the valid range and written back.
             int page = Math.Max(0, Math.Min(Page, Math.Min(StartStation.Length, Pages) - 1));
             Page = page;
-            int startStation = page;
-            float y = (float)AllPlanetInfoRowsFix.posY.GetValue(null);
+            float y = (float)posY.GetValue(null);
             int line = 0, rows = 0;
             nextButton.SetActive(false);
-            ((GameObject)AllPlanetInfoRowsFix.previousButton.GetValue(null)).SetActive(startStation > 0);
+            ((GameObject)previousButton.GetValue(null)).SetActive(page > 0);
             PlanetFactory factory = UIRoot.instance.uiGame.planetDetail.planet.factory;
             // Without a factory, only the message in row 1 stays visible.
             if (factory == null)
             {
                 for (int i = 1; i < names.Length; i++) Row(i, false);
-                for (int i = 1; i < AllPlanetInfoRowsFix.lines.Length; i++) AllPlanetInfoRowsFix.lines[i].SetActive(false);
+                for (int i = 1; i < lines.Length; i++) lines[i].SetActive(false);
                 names[1].SetActive(true);
                 names[1].GetComponent<Text>().text = Localization.Translate("No Interstellar Logistics Station");
                 return false;
@@ -148,7 +147,7 @@ namespace LorraFen
             {
                 // Starts at this page's recorded station. Only stellar stations are listed, and
                 // empty entries in the pool are skipped.
-                for (int i = StartStation[startStation]; i < factory.transport.stationCursor; i++)
+                for (int i = StartStation[page]; i < factory.transport.stationCursor; i++)
                 {
                     StationComponent station = factory.transport.stationPool[i];
                     if (station == null || !station.isStellar) continue;
@@ -156,22 +155,22 @@ namespace LorraFen
                     // page unless it is the first on this page. With 28 rows, 20 used and a
                     // station of 10 slots, 20 + 10 + 1 = 31 > 28, so the next page starts at that
                     // station, slot 0.
-                    if (rows > 0 && rows + station.storage.Length + 1 > lines)
+                    if (rows > 0 && rows + station.storage.Length + 1 > limit)
                     {
                         nextButton.SetActive(true);
-                        AllPlanetInfoRowsFix.lastStationNo.SetValue(null, i);
+                        lastStationNo.SetValue(null, i);
                         lastSlotNo = 0;
                         break;
                     }
                     // Each row is 20 units high. The separator takes one row of space, so the item
                     // row at that index is hidden. At rows = 3 it sits at posY - 70.
-                    AllPlanetInfoRowsFix.lines[line].transform.localPosition = new Vector3(-125f, y - 10f - rows * 20, 0f);
-                    AllPlanetInfoRowsFix.lines[line].SetActive(true);
+                    lines[line].transform.localPosition = new Vector3(-125f, y - 10f - rows * 20, 0f);
+                    lines[line].SetActive(true);
                     Row(rows, false);
                     line++; rows++;
                     // Only the page's first station resumes from its recorded slot; the others
                     // start at 0.
-                    for (int j = i == StartStation[startStation] ? startSlotNo[startStation] : 0; j < station.storage.Length; j++)
+                    for (int j = i == StartStation[page] ? startSlotNo[page] : 0; j < station.storage.Length; j++)
                     {
                         // Empty slots and unknown items take no row.
                         if (station.storage[j].itemId == 0) continue;
@@ -205,7 +204,7 @@ namespace LorraFen
                         // here at slot j + 1; otherwise it starts at the next stellar station, slot
                         // 0. The next button shows only when that station index is still below
                         // stationCursor.
-                        if (rows == lines)
+                        if (rows == limit)
                         {
                             // Only a later slot holding an item continues this station.
                             bool continues = Array.FindIndex(station.storage, j + 1, s => s.itemId != 0) >= 0;
@@ -214,22 +213,22 @@ namespace LorraFen
                             // last stellar station offers an empty next page.
                             while (!continues && from < factory.transport.stationCursor
                                 && (factory.transport.stationPool[from] == null || !factory.transport.stationPool[from].isStellar)) from++;
-                            AllPlanetInfoRowsFix.lastStationNo.SetValue(null, from);
+                            lastStationNo.SetValue(null, from);
                             lastSlotNo = continues ? j + 1 : 0;
                             nextButton.SetActive(from < factory.transport.stationCursor);
                             break;
                         }
                     }
                     // Also ends the station loop once the page is full.
-                    if (rows >= lines) break;
+                    if (rows >= limit) break;
                 }
             }
             else
             {
                 // With no stations, a separator goes at the top and the message in row 1, leaving
                 // rows at 2.
-                AllPlanetInfoRowsFix.lines[0].transform.localPosition = new Vector3(-125f, y - 10f - rows * 20, 0f);
-                AllPlanetInfoRowsFix.lines[0].SetActive(true);
+                lines[0].transform.localPosition = new Vector3(-125f, y - 10f - rows * 20, 0f);
+                lines[0].SetActive(true);
                 line++; rows++;
                 names[1].GetComponent<Text>().text = Localization.Translate("No Interstellar Logistics Station");
                 icons[1].SetActive(false);
@@ -239,11 +238,11 @@ namespace LorraFen
             }
             // A closing separator goes under the last row, then every row and separator after it
             // is hidden.
-            AllPlanetInfoRowsFix.lines[line].transform.localPosition = new Vector3(-125f, y - 10f - rows * 20, 0f);
-            AllPlanetInfoRowsFix.lines[line].SetActive(true);
+            lines[line].transform.localPosition = new Vector3(-125f, y - 10f - rows * 20, 0f);
+            lines[line].SetActive(true);
             line++;
             for (int i = rows; i < names.Length; i++) Row(i, false);
-            for (int i = line; i < AllPlanetInfoRowsFix.lines.Length; i++) AllPlanetInfoRowsFix.lines[i].SetActive(false);
+            for (int i = line; i < lines.Length; i++) lines[i].SetActive(false);
             // False skips the original list code.
             return false;
         }
