@@ -67,9 +67,9 @@ namespace LorraFen
             // A slider that already has a box is skipped, so reopening the screen never adds a
             // second box.
             if (shown == null || boxes.Exists(b => b.slider == slider)) return;
-            GameObject gb = UnityEngine.Object.Instantiate(ui.seedInput.gameObject, slider.transform, false);
-            gb.name = "bug-value-input";
-            InputField input = gb.GetComponent<InputField>();
+            GameObject copy = UnityEngine.Object.Instantiate(ui.seedInput.gameObject, slider.transform, false);
+            copy.name = "bug-value-input";
+            InputField input = copy.GetComponent<InputField>();
             // Fresh event objects drop the listeners the clone copied from the seed input.
             input.onEndEdit = new InputField.EndEditEvent();
             input.onValueChanged = new InputField.OnChangeEvent();
@@ -79,10 +79,10 @@ namespace LorraFen
             input.textComponent.fontSize = 13;
             input.textComponent.alignment = TextAnchor.MiddleCenter;
             input.textComponent.enabled = true;
-            Image bg = gb.GetComponent<Image>();
+            Image bg = copy.GetComponent<Image>();
             if (bg != null) bg.enabled = true;
 
-            RectTransform r = (RectTransform)gb.transform;
+            RectTransform r = (RectTransform)copy.transform;
             // Anchored to the slider's right edge with a left pivot, the 46 by 20 box sits 8 units
             // to the right of the slider.
             r.anchorMin = r.anchorMax = new Vector2(1, 0.5f);

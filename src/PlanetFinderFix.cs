@@ -162,8 +162,8 @@ namespace LorraFen
         /// </summary>
         private static void AddGroup(HashSet<int> seen, int[] defaults, IEnumerable<int> found)
         {
-            SortedSet<int> odd = new SortedSet<int>(found.Where(delegate(int id) { return id >= FirstItemId; }));
-            foreach (int id in defaults.Concat(odd.Except(defaults)))
+            SortedSet<int> others = new SortedSet<int>(found.Where(delegate(int id) { return id >= FirstItemId; }));
+            foreach (int id in defaults.Concat(others.Except(defaults)))
                 if (LDB.items.Select(id) != null && seen.Add(id)) plan.Add(id);
         }
 

@@ -271,9 +271,9 @@ namespace LorraFen
                         if (button.transform.parent != group) continue;
                         // ShiftLeft gives zero or a negative number; moving place.x keeps the
                         // width, so the next slot is tested against the already shifted rectangle.
-                        float h = ShiftLeft(place, Bounds(group, (RectTransform)button.transform, true), Gap);
-                        place.x += h;
-                        shifted += h;
+                        float shift = ShiftLeft(place, Bounds(group, (RectTransform)button.transform, true), Gap);
+                        place.x += shift;
+                        shifted += shift;
                     }
 
                 // No overlap at all leaves the button exactly where Rebind Build Bar put it.

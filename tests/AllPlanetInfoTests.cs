@@ -1,5 +1,5 @@
 /*
- * Jobs 7 and 8: DSPAllPlanetInfo's logistics window, opened with the planet detail panel, placed on
+ * DSPAllPlanetInfo's logistics window, opened with the planet detail panel, placed on
  * screen, dragged by its title, saved, folded, and its stations paged; then the fix's rules.
  */
 using System.Globalization;

@@ -1,5 +1,5 @@
 /*
- * Job 17: the mecha window and the tech tree show the drone speed as MechaDronesTweaks sets it.
+ * The mecha window and the tech tree show the drone speed as MechaDronesTweaks sets it.
  */
 using Xunit;
 using Tweaks = MechaDronesTweaks.MechaDronesTweaks;

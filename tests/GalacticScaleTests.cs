@@ -1,5 +1,5 @@
 /*
- * Job 9, Galactic Scale: the planet panel's resource area, the requested star count on the new
+ * Galactic Scale: the planet panel's resource area, the requested star count on the new
  * game screen, and the galaxy view after a new galaxy preview.
  */
 using GalacticScale;

@@ -1,5 +1,5 @@
 /*
- * Jobs 10, 12 and 13: UXAssist's starmap filter drawn above the other canvases while the starmap
+ * UXAssist's starmap filter drawn above the other canvases while the starmap
  * is open, Multifunction_mod's inventory button with the grid size and screen limit, and
  * LaserClearing's toggle button shown again after the UI is rebuilt.
  */

@@ -1,5 +1,5 @@
 /*
- * Jobs 6 and 15 on the new game screen: a box to type each slider's value, and UniverseGenTweaks'
+ * On the new game screen: a box to type each slider's value, and UniverseGenTweaks'
  * setting rows stacked under the star count row without overlapping.
  */
 using System.Linq;

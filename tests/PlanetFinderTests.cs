@@ -1,5 +1,5 @@
 /*
- * Job 11: PlanetFinder's filter buttons follow the loaded game's veins, liquids and gases on
+ * PlanetFinder's filter buttons follow the loaded game's veins, liquids and gases on
  * wrapping rows, the window and list background follow, and a new game with another list
  * rebuilds them; then the rules of PlanetFinderFix.Layout.
  */

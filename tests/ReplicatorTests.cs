@@ -1,5 +1,5 @@
 /*
- * Jobs 1 and 2: the replicator's craftable count and DSPReplicatorPlus's amount buttons, played
+ * The replicator's craftable count and DSPReplicatorPlus's amount buttons, played
  * through the game's replicator window, then the rules they rest on.
  */
 using UnityEngine;

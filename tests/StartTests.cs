@@ -1,5 +1,5 @@
 /*
- * Job 0, through the example as a user starts it: a new game folder, the host run as its own
+ * The start, through the example as a user starts it: a new game folder, the host run as its own
  * process, and what it logs and leaves in the config.
  */
 using System.Diagnostics;

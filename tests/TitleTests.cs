@@ -1,5 +1,5 @@
 /*
- * Jobs 4 and 5: item tip and tech tree names get a smaller font when they do not fit their room.
+ * Item tip and tech tree names get a smaller font when they do not fit their room.
  */
 using UnityEngine;
 using Xunit;

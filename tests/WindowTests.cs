@@ -1,5 +1,5 @@
 /*
- * Jobs 3, 14 and 16: a clicked building's window in front of the inventory, DSPBigInventory's
+ * A clicked building's window in front of the inventory, DSPBigInventory's
  * windows scaled to fit a small screen, and Rebind Build Bar's reset button clear of the first slot.
  */
 using System.Linq;
