@@ -41,7 +41,7 @@ public static class MultifunctionFix
             throw new InvalidOperationException("inventory button label not found");
         // Inserted after that call, so WithPackageSize gets its returned string and leaves its own
         // result on the stack in its place; a missing pattern throws above, the patch fails and
-        // Plugin.Apply logs it.
+        // Plugin.Run logs it.
         code.Insert(index + 2, new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MultifunctionFix), nameof(WithPackageSize))));
         return code;
     }
