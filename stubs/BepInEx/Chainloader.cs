@@ -25,7 +25,8 @@ public class PluginInfo
 /// <summary>Loads plug-ins and keeps the table of those loaded.</summary>
 public static class Chainloader
 {
-    private static readonly ManualLogSource Log = new("BepInEx");
+    // BepInEx's own log lines, the chainloader's and the config warnings.
+    internal static readonly ManualLogSource Log = new("BepInEx");
 
     /// <summary>The loaded plug-ins by GUID.</summary>
     public static Dictionary<string, PluginInfo> PluginInfos { get; } = new();

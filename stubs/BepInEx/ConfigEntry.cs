@@ -2,7 +2,7 @@
 // acceptable values and saved to its file whenever it is set.
 using System;
 using System.Text;
-using BepInEx.Logging;
+using BepInEx.Bootstrap;
 
 namespace BepInEx.Configuration;
 
@@ -61,7 +61,7 @@ public class ConfigEntry<T> : IConfigEntry
         {
             // As BepInEx does, a value that is not of the setting's type is ignored with a warning,
             // and the default stays in force and is written back.
-            ConfigFile.Log.LogWarning($"Config value of setting \"{Section}.{Key}\" could not be read and is ignored: \"{text}\" ({e.Message})");
+            Chainloader.Log.LogWarning($"Config value of setting \"{Section}.{Key}\" could not be read and is ignored: \"{text}\" ({e.Message})");
         }
     }
 

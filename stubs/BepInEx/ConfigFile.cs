@@ -7,16 +7,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using BepInEx.Logging;
 
 namespace BepInEx.Configuration;
 
 /// <summary>A settings file; each setting is bound by section and key.</summary>
 public class ConfigFile
 {
-    // Source of the warnings about values that cannot be read, as BepInEx's own lines.
-    internal static readonly ManualLogSource Log = new("BepInEx");
-
     private readonly string path;
 
     // Sections in the order they were first read or bound, so a rewrite keeps the file's layout.
